@@ -338,10 +338,8 @@ namespace DHCPTool
                 {
                     try
                     {
-                        // The flag is set before the open call, so it stays true even when
-                        // OpenDevice returns a failure code.
-                        hasOpenPort = true;
                         ret = base.OpenDevice(this.DevAttributes[i].VendorID, this.DevAttributes[i].ProductID);
+                        hasOpenPort = ret == HID_RETURN.SUCCESS;
                     }
                     catch (Exception e)
                     {
