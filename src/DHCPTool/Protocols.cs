@@ -137,20 +137,21 @@ namespace DHCPTool
 
         public  void Dev_SetRTCTime()
         {
+            DateTime now = DateTime.Now;
             data[0] = 0xfb;
             data[1] = 0xff;
             data[2] = 0x000d;
             data[3] = 0x00;
             data[4] = 0x14;
-            data[5] = (byte)DateTime.Now.Second;
-            data[6] = (byte)DateTime.Now.Minute;
-            data[7] = (byte)DateTime.Now.Hour;
-            data[8] = (byte)DateTime.Now.Day;
-            data[9] = (byte)DateTime.Now.Month;
+            data[5] = (byte)now.Second;
+            data[6] = (byte)now.Minute;
+            data[7] = (byte)now.Hour;
+            data[8] = (byte)now.Day;
+            data[9] = (byte)now.Month;
             // DayOfWeek counts Sunday as 0, so this sends 1 for Sunday through 7 for Saturday.
-            data[10] = (byte)(1 + (int)DateTime.Now.DayOfWeek);
+            data[10] = (byte)(1 + (int)now.DayOfWeek);
             // Year is sent as an offset from 2000 and must stay within 0..255 to fit the byte.
-            data[11] = (byte)(DateTime.Now.Year - 2000);
+            data[11] = (byte)(now.Year - 2000);
 
             data[data[2] - 1] = GetCrcVal(data, (UInt16)(data[2] - 1));
             Write(new report(0x00, data));
