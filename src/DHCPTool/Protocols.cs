@@ -339,6 +339,8 @@ namespace DHCPTool
                 {
                     try
                     {
+                        // OpenDevice closes any open device first, so none is open if it throws.
+                        hasOpenPort = false;
                         ret = base.OpenDevice(this.DevAttributes[i].VendorID, this.DevAttributes[i].ProductID);
                         hasOpenPort = ret == HID_RETURN.SUCCESS;
                     }
