@@ -207,7 +207,7 @@ namespace DHCPTool
 
         public  void Dev_IapSendStar(long FileSize)
         {
-            data[0] = (byte)0xfb;
+            data[0] = 0xfb;
             data[1] = 0xff;
             data[2] = 0x000d;
             data[3] = 0x00;
@@ -245,14 +245,14 @@ namespace DHCPTool
         /// </summary>
         public  void Dev_IapSendBin(Byte[] payload, UInt32 HexOffset, UInt32 HexLen)
         {
-            data[0] = (0xfb);
-            data[1] = (0xff);
+            data[0] = 0xfb;
+            data[1] = 0xff;
             data[2] = (byte)(((HexLen + 13) >> 0) & 0xff);
             data[3] = (byte)(((HexLen + 13) >> 8) & 0xff);
-            data[4] = (0x11);
-            data[5] = (0x00);
-            data[6] = (0x00);
-            data[7] = (0x00);
+            data[4] = 0x11;
+            data[5] = 0x00;
+            data[6] = 0x00;
+            data[7] = 0x00;
             data[8] = (byte)((HexOffset >> 0) & 0xff);
             data[9] = (byte)((HexOffset >> 8) & 0xff);
             data[10] = (byte)((HexOffset >> 16) & 0xff);
