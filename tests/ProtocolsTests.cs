@@ -61,7 +61,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J1_ListsEachDeviceWithItsIds()
+    public void ListsEachDeviceWithItsIds()
     {
         string other = AddDevice("hid#vid_abcd&pid_0001#2");
         protocols.GetDeviceNameList(ref names);
@@ -71,7 +71,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J2_FindsIdsByNameAndLeavesThemForAnUnknownName()
+    public void FindsIdsByNameAndLeavesThemForAnUnknownName()
     {
         UInt16 pid = 7, vid = 9;
         protocols.GetDeviceIdByName("unknown", ref pid, ref vid);
@@ -81,7 +81,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J3_OpensByNameUntilClosed()
+    public void OpensByNameUntilClosed()
     {
         Assert.Equal(HID_RETURN.SUCCESS, protocols.OpenDeviceByName(device));
         Assert.True(protocols.HasOpenPort);
@@ -94,7 +94,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J3_UnknownOrRemovedDeviceIsNotFound()
+    public void UnknownOrRemovedDeviceIsNotFound()
     {
         Assert.Equal(HID_RETURN.DEVICE_NOT_FIND, protocols.OpenDeviceByName("unknown"));
         Assert.False(protocols.HasOpenPort);
@@ -104,7 +104,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J4_ChecksumMakesTheFrameAddToZero()
+    public void ChecksumMakesTheFrameAddToZero()
     {
         byte[] frame = { 0xfb, 0xff, 0x07, 0x00, 0x0c, 0x00 };
         byte crc = protocols.GetCrcVal(frame, 6);
@@ -113,13 +113,13 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J5_AsksTheUid()
+    public void AsksTheUid()
     {
         Assert.Equal(new[] { Frame(0x0c, 0x00) }, Sent(protocols.Dev_GetUid));
     }
 
     [Fact]
-    public void J6_ReadsAndSetsTheClockToThisMachinesTime()
+    public void ReadsAndSetsTheClockToThisMachinesTime()
     {
         Func<DateTime, byte[]> clock = t => Frame(0x14, (byte)t.Second, (byte)t.Minute, (byte)t.Hour,
             (byte)t.Day, (byte)t.Month, (byte)(1 + (int)t.DayOfWeek), (byte)(t.Year - 2000));
@@ -131,7 +131,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J7_ReadsAndSetsTheNetworkAsIpGatewayMask()
+    public void ReadsAndSetsTheNetworkAsIpGatewayMask()
     {
         List<byte[]> frames = Sent(() =>
         {
@@ -142,7 +142,7 @@ public class ProtocolsTests : IDisposable
     }
 
     [Fact]
-    public void J8_SendsFirmwareChunksAtTheirOffsetsAndRetransmitsTheLastFrame()
+    public void SendsFirmwareChunksAtTheirOffsetsAndRetransmitsTheLastFrame()
     {
         byte[] firmware = Enumerable.Range(1, 60).Select(i => (byte)i).ToArray();
         Func<byte, int, byte[]> chunk = (offset, length) =>
